@@ -1,0 +1,10 @@
+namespace Intel.SBA.ServiceManager
+{
+    public enum IUMStatus
+    {
+        ServiceNotFound,
+        SvcPwdWrong,
+        SvcPwdLocked,
+        SvcPwdResetLocked
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.SBA.Common
+{
+    public static class SbaServiceController
+    {
+        public const string ServiceName = "intelsba";
+    }
+}

@@ -1,0 +1,8 @@
+namespace Intel.SBA.Common.Configuration
+{
+    public enum Status
+    {
+        IsSuccess,
+        ServiceNotFound
+    }
+}
