@@ -13,7 +13,8 @@ namespace SBA_Proxy.Tests
                 Assert.Equal(0, sandbox.Run("-postInstallPreServiceStarting"));
                 var desktopLink = Path.Combine(sandbox.Desktop, Sandbox.Product + ".lnk");
                 var startMenuLink = Path.Combine(sandbox.StartMenuFolder, Sandbox.Product + ".lnk");
-                Sandbox.Write(desktopLink, "old target");
+                // The parked link as an older version left it, so that retargeting shows.
+                Sandbox.Write(Path.Combine(sandbox.ParkFolder, Sandbox.Product + ".lnk"), "old target");
 
                 Assert.Equal(0, sandbox.Run("-postInstall"));
                 Assert.False(Directory.Exists(sandbox.ParkFolder));
