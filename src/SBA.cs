@@ -462,11 +462,11 @@ namespace SBA_Proxy
                 return "";
             }
             var version = (string)sbaRegistry.GetValue("Version");
+            sbaRegistry.Close();
             if (version == null)
             {
                 return "";
             }
-            sbaRegistry.Close();
             return version;
         }
 
@@ -480,7 +480,7 @@ namespace SBA_Proxy
                 var sbaRegistry = Registry.LocalMachine.OpenSubKey(@"Software\Intel\Intel(R) Small Business Advantage", true);
                 if (sbaRegistry == null)
                 {
-                    Registry.LocalMachine.CreateSubKey(@"Software\Intel\Intel(R) Small Business Advantage");
+                    Registry.LocalMachine.CreateSubKey(@"Software\Intel\Intel(R) Small Business Advantage")?.Close();
                     sbaRegistry = Registry.LocalMachine.OpenSubKey(@"Software\Intel\Intel(R) Small Business Advantage", true);
                 }
                 
@@ -491,6 +491,7 @@ namespace SBA_Proxy
 
                 // NoMetro is 0 when the startup link exists and 1 otherwise.
                 sbaRegistry.SetValue("NoMetro", SbaShortcutHelper.SbaStartupLinkExists() ? 0 : 1);
+                sbaRegistry.Close();
             }
             catch (Exception ex)
             {
@@ -515,11 +516,13 @@ namespace SBA_Proxy
                 var version = (string)sbaRegistry.GetValue("Version");
                 if (version == null)
                 {
+                    sbaRegistry.Close();
                     SbaLogger.Instance.Warning("Can't get Version key from SBA registry " + key);
                     return;
                 }
 
                 sbaRegistry.SetValue("UpgradedFromVersion", version);
+                sbaRegistry.Close();
             }
             catch (Exception ex)
             {
@@ -535,14 +538,15 @@ namespace SBA_Proxy
                 // Target is the real install folder under the native Program Files path.
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Intel\\Intel(R) Small Business Advantage";
                 SbaLogger.Instance.SupportInfo("sym link target path is " + folderPath);
-                // Rooted without a drive letter, so it resolves on the current drive.
-                string pathToCreateSymLink = "\\Program Files (x86)\\Intel\\Intel(R) Small Business Advantage";
+                // Rooted at the system drive, where DeleteSymbolicLink looks for it.
+                string systemDrive = Environment.GetEnvironmentVariable("SystemDrive");
+                string pathToCreateSymLink = systemDrive + "\\Program Files (x86)\\Intel\\Intel(R) Small Business Advantage";
                 SbaLogger.Instance.SupportInfo("sym link path is " + pathToCreateSymLink);
 
-                if (!Directory.Exists("\\Program Files (x86)\\Intel"))
+                if (!Directory.Exists(systemDrive + "\\Program Files (x86)\\Intel"))
                 {
                     SbaLogger.Instance.SupportInfo("The path to Intel doesn't exist - create a folder");
-                    Directory.CreateDirectory("\\Program Files (x86)\\Intel");
+                    Directory.CreateDirectory(systemDrive + "\\Program Files (x86)\\Intel");
                 }
 
                 // An existing folder or link at this path is left alone; the link is only created
@@ -589,12 +593,11 @@ namespace SBA_Proxy
                     return ExitCode.Fail;
                 }
                 var currVersion = (string)sbaRegistry.GetValue("Version");
+                sbaRegistry.Close();
                 if (currVersion == null)
                 {
                     return ExitCode.Fail;
                 }
-
-                sbaRegistry.Close();
 
                 var upgradeVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
@@ -765,7 +768,7 @@ namespace SBA_Proxy
         {
             try
             {
-                DirectoryInfo info = new DirectoryInfo("C:\\Program Files (x86)\\Intel\\Intel(R) Small Business Advantage");
+                DirectoryInfo info = new DirectoryInfo(Environment.GetEnvironmentVariable("SystemDrive") + "\\Program Files (x86)\\Intel\\Intel(R) Small Business Advantage");
                 // Only a reparse point is deleted, and the non-recursive Delete removes the link
                 // itself without touching the target folder.
                 bool isSymLink = (info.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint;
@@ -904,19 +907,24 @@ namespace SBA_Proxy
         private static bool IsSBADisabled()
         {
             string queryString = string.Format("SELECT * FROM Win32_Service WHERE Name = '{0}'", SbaServiceController.ServiceName);
-            var query = new ManagementObjectSearcher(queryString);
-            try
+            using (var query = new ManagementObjectSearcher(queryString))
             {
-                foreach (var o in query.Get())
+                try
                 {
-                    var wmiServiceObject = (ManagementObject)o;
-                    SbaLogger.Instance.Info(" StartMode of intelsba service is " + wmiServiceObject.GetPropertyValue("StartMode"));
-                    return wmiServiceObject.GetPropertyValue("StartMode").ToString() == "Disabled";
+                    using (var results = query.Get())
+                    {
+                        foreach (var o in results)
+                        {
+                            var wmiServiceObject = (ManagementObject)o;
+                            SbaLogger.Instance.Info(" StartMode of intelsba service is " + wmiServiceObject.GetPropertyValue("StartMode"));
+                            return wmiServiceObject.GetPropertyValue("StartMode").ToString() == "Disabled";
+                        }
+                    }
                 }
-            }
-            catch (Exception)
-            {
-                return false;
+                catch (Exception)
+                {
+                    return false;
+                }
             }
             return false; // service doesn't exist
         }
@@ -1002,14 +1010,16 @@ namespace SBA_Proxy
                     return ExitCode.Success;
                 }
 
-                ServiceController sc = new ServiceController("Intel(R) Small Business Advantage");
-                //return fail if service is not running
-                switch (sc.Status)
+                using (ServiceController sc = new ServiceController("Intel(R) Small Business Advantage"))
                 {
-                    case ServiceControllerStatus.Running:
-                        break;
-                    default:
-                        return ExitCode.ServiceIsNotRunning;
+                    //return fail if service is not running
+                    switch (sc.Status)
+                    {
+                        case ServiceControllerStatus.Running:
+                            break;
+                        default:
+                            return ExitCode.ServiceIsNotRunning;
+                    }
                 }
                 {
                     var serviceMngr = new Intel.SBA.ServiceManager.Common.ServiceManager();
@@ -1058,9 +1068,9 @@ namespace SBA_Proxy
                 if (IsFWConfigured() == ExitCode.Fail)
                 {
                     SbaLogger.Instance.Info("FW is not configured");
-                    UnConfigureWhenMachineUnprovisioned();
+                    ExitCode functionResult = UnConfigureWhenMachineUnprovisioned();
                     DeleteFilesWhileUnconfiguring();
-                    return ExitCode.Success;
+                    return functionResult;
                 }
 
                 var serviceMngr = new Intel.SBA.ServiceManager.Common.ServiceManager();

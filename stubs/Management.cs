@@ -8,7 +8,7 @@ using Microsoft.Win32;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : System.ComponentModel.Component
     {
         private static readonly string[] StartModes = { "Boot", "System", "Auto", "Manual", "Disabled" };
 
@@ -23,9 +23,9 @@ namespace System.Management
             }
         }
 
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
-            var found = new List<ManagementObject>();
+            var found = new ManagementObjectCollection();
             using (var service = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + _query.Groups[1].Value))
             {
                 if (service != null)
@@ -34,6 +34,17 @@ namespace System.Management
                 }
             }
             return found;
+        }
+    }
+
+    /// <summary>
+    /// Holds the objects found; disposing it lets them go.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+            Clear();
         }
     }
 

@@ -13,7 +13,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : System.ComponentModel.Component
     {
         private const int Disabled = 4;
 

@@ -72,6 +72,7 @@ namespace SBA_Proxy.Tests
             start.EnvironmentVariables["PUBLIC"] = In("Public");
             start.EnvironmentVariables["ProgramFiles"] = In("ProgramFiles");
             start.EnvironmentVariables["TMPDIR"] = In("tmp");
+            start.EnvironmentVariables["SystemDrive"] = Root;
             start.EnvironmentVariables.Remove("SBA_FIRMWARE");
             if (Firmware != null)
             {
