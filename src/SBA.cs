@@ -882,10 +882,9 @@ namespace SBA_Proxy
         {
             try
             {
-                bool first;
+                bool isSba;
                 // A failed query counts as "not SBA", the same as a negative answer.
-                IntelSba.Status err = IntelSba.SbaFwManagerFactory.Instance.IsSbaMachine(out first);
-                var isSba = first;
+                IntelSba.Status err = IntelSba.SbaFwManagerFactory.Instance.IsSbaMachine(out isSba);
                 if (err != IntelSba.Status.Success)
                 {
                     SbaLogger.Instance.Error("IsSbaMachine returned: " + err);
