@@ -912,9 +912,8 @@ namespace SBA_Proxy
                 {
                     using (var results = query.Get())
                     {
-                        foreach (var o in results)
+                        foreach (var wmiServiceObject in results)
                         {
-                            var wmiServiceObject = (ManagementObject)o;
                             SbaLogger.Instance.Info(" StartMode of intelsba service is " + wmiServiceObject.GetPropertyValue("StartMode"));
                             return wmiServiceObject.GetPropertyValue("StartMode").ToString() == "Disabled";
                         }
