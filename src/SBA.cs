@@ -313,7 +313,7 @@ namespace SBA_Proxy
                 // Blocks until the external installer exits, so its exit code can be mapped.
                 const bool isWaitForExit = true;
                 const bool shouldWriteLog = false;
-                int exitVal = Intel.SBA.Common.UI.CommandLauncher.LaunchWaitForExit("" + CustomizedInstaller + "", "" + step + "", isWaitForExit, shouldWriteLog);
+                int exitVal = Intel.SBA.Common.UI.CommandLauncher.LaunchWaitForExit(CustomizedInstaller, step.ToString(), isWaitForExit, shouldWriteLog);
                 // -2 and -3 are the launcher's own codes for "no process started" and "corrupted
                 // file".
                 if (exitVal == -2)
