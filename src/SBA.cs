@@ -724,8 +724,7 @@ namespace SBA_Proxy
 
                 // Local features are unconfigured only when the firmware is reported as not
                 // configured.
-                ExitCode functionResult = UnConfigureWhenMachineUnprovisioned();
-                return functionResult;
+                return UnConfigureWhenMachineUnprovisioned();
             }
             catch (Exception ex)
             {
@@ -940,8 +939,7 @@ namespace SBA_Proxy
                 if (retVal != IntelSba.Status.Success)
                 {
                     SbaLogger.Instance.Error("IsSbaMachine returned: " + retVal);
-                    exitCode = ExitCode.Fail;
-                    return exitCode;
+                    return ExitCode.Fail;
                 }
                 exitCode = isFWConfig ? ExitCode.Success : ExitCode.Fail;
             }
