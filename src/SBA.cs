@@ -1274,10 +1274,10 @@ namespace SBA_Proxy
                     string pathToBackupConfigPublic = Path.Combine(pathToIUM, "BK_config_public.ini");
                     if (File.Exists(pathToConfigPublic))
                     {
-                        var strXmlFileAsString = File.ReadAllText(pathToConfigPublic);
+                        var configPublicText = File.ReadAllText(pathToConfigPublic);
                         // The file is backed up only if it mentions the agent id in one of these
                         // spellings, and any earlier backup is overwritten.
-                        if (strXmlFileAsString.Contains("AgentID") || strXmlFileAsString.Contains("AgentId") || strXmlFileAsString.Contains("Agentid") || strXmlFileAsString.Contains("agentid") || strXmlFileAsString.Contains("AGENTID"))
+                        if (configPublicText.Contains("AgentID") || configPublicText.Contains("AgentId") || configPublicText.Contains("Agentid") || configPublicText.Contains("agentid") || configPublicText.Contains("AGENTID"))
                         {
                             File.Copy(
                                 pathToConfigPublic, 
